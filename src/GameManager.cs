@@ -60,6 +60,7 @@ public class GameManager : MonoBehaviour {
         // Camera follow stays enabled; only voice input stops, freezing control while the panel
         // shows.
         gameStarted = false;
+        startGamebool = false;
         voiceControl.enabled = false;
         gameOverPanel.SetActive(true);
     }
