@@ -47,7 +47,7 @@ public static class Program {
             var gm = Object.FindObjectOfType<GameManager>();
             var p = gm.player.transform.position;
             var panels = string.Concat(new[] { gm.menuUI, gm.instructionsUI, gm.gameUI, gm.gameOverPanel }.Select(ui => ui.activeSelf ? 1 : 0));
-            Console.WriteLine($"t={Time.time:0.00} player=({p.x:0.00}, {p.y:0.00}) camera={gm.camera.transform.position.x:0.00} {gm.gameUI.GetComponent<Text>().text}" +
+            Console.WriteLine($"player=({p.x:0.00}, {p.y:0.00}) camera={gm.camera.transform.position.x:0.00} {gm.gameUI.GetComponent<Text>().text}" +
                 $" tiles={Object.FindObjectsOfType<Tile>().Length} menu/instructions/game/gameOver={panels} voice={gm.player.GetComponent<VoiceControl>().enabled}");
         }
     }

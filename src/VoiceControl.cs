@@ -52,6 +52,11 @@ public class VoiceControl : MonoBehaviour {
 
     void StartMicrophone()
     {
+        if (Microphone.devices.Length == 0)
+        {
+            Debug.LogError("No microphone found!");
+            return;
+        }
         microphone = Microphone.devices[0];
         micInput = Microphone.Start(microphone, true, 10, 44100);
     }

@@ -86,7 +86,7 @@ public static class Random { public static float Range(float min, float max) => 
 
 public static class Debug { public static void LogError(object message) => System.Console.Error.WriteLine(message); }
 public static class WWW { public static string EscapeURL(string s) => System.Net.WebUtility.UrlEncode(s); }
-public static class Time { public static int frameCount; public static float time => frameCount * Engine.step; }
+public static class Time { public static int frameCount; }
 public enum RuntimePlatform { LinuxPlayer, Android }
 public enum UserAuthorization { Microphone }
 public class AsyncOperation { }
@@ -104,7 +104,7 @@ public static class Microphone {
     public static string[] devices = { "Microphone" };
     public static List<float> feed = new(); // heard from the start of recording on
     static AudioClip clip;
-    public static int GetPosition(string device) => device == devices[0] && clip != null ? clip.head % clip.samples : 0;
+    public static int GetPosition(string device) => clip != null && device == devices[0] ? clip.head % clip.samples : 0;
     public static AudioClip Start(string device, bool loop, int lengthSec, int frequency) =>
         clip = new AudioClip { samples = lengthSec * frequency, frequency = frequency, startFrame = Time.frameCount };
 }
