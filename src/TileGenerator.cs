@@ -31,7 +31,7 @@ public class TileGenerator : MonoBehaviour {
 
     void Update()
     {
-        DestroyAndGenerateTilesOutOfFrame();
+        DestroyTilesOutOfFrame();
         // Keeps about ten tiles alive: each one removed off-screen is replaced by one new tile per
         // frame.
         if (totalTiles < 10)
@@ -60,7 +60,7 @@ public class TileGenerator : MonoBehaviour {
         totalTiles++;
     }
 
-    private void DestroyAndGenerateTilesOutOfFrame()
+    private void DestroyTilesOutOfFrame()
     {
         Tile[] tiles = FindObjectsOfType<Tile>();
         foreach (Tile tile in tiles)
