@@ -111,7 +111,7 @@ public class VoiceControl : MonoBehaviour {
         float[] data = new float[256];
         // Start index of the last 256 samples before the write head; negative just after recording
         // starts, which reads as silence.
-        int micPosition = Microphone.GetPosition(microphone) - 256 + 1;
+        int micPosition = Microphone.GetPosition(microphone) - data.Length + 1;
         if (micPosition < 0)
         {
             return 0f;
